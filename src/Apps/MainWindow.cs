@@ -203,16 +203,9 @@ namespace melnolin.Wpf.Apps
             }
 
             if (dialog.ShowDialog() == true) {
-                string theName = FCurrentResourceData.FileName;
-                if (FCurrentResourceData.ResourceName != string.Empty) {
-                    // Both fields are joined with "." only when ResourceName is set. For example,
-                    // "App.g.resources" and "snd/beep.wav" give "App.g.resources.snd/beep.wav". A
-                    // name without a ResourceName is used as it is.
-                    theName = FCurrentResourceData.ResourceName + "." + FCurrentResourceData.FileName;
-                }
                 // A null stream means no manifest resource has that name. Nothing is written in
                 // that case, but the folder is still recorded.
-                Stream stream = FModuleAssembly.GetManifestResourceStream(theName);
+                Stream stream = GetResourceStream(FCurrentResourceData);
                 if (stream != null) {
                     // The stream is rewound so the whole resource is copied.
                     stream.Position = 0L;
@@ -256,11 +249,7 @@ namespace melnolin.Wpf.Apps
             }
 
             if (dialog.ShowDialog() == true) {
-                string theName = FCurrentResourceData.FileName;
-                if (FCurrentResourceData.ResourceName != string.Empty) {
-                    theName = FCurrentResourceData.ResourceName + "." + FCurrentResourceData.FileName;
-                }
-                Stream stream = FModuleAssembly.GetManifestResourceStream(theName);
+                Stream stream = GetResourceStream(FCurrentResourceData);
                 if (stream != null) {
                     stream.Position = 0L;
                     OutputAVResourceToFile(stream, dialog.FileName);
@@ -384,16 +373,12 @@ namespace melnolin.Wpf.Apps
         {
             if (FCurrentResourceData != null && FCurrentResourceData.IsAudio) {
                 // Media player を呼び出し
-                string theName = FCurrentResourceData.FileName;
-                if (FCurrentResourceData.ResourceName != string.Empty) {
-                    theName = FCurrentResourceData.ResourceName + "." + FCurrentResourceData.FileName;
-                }
-                Stream stream = FModuleAssembly.GetManifestResourceStream(theName);
+                Stream stream = GetResourceStream(FCurrentResourceData);
                 if (stream != null) {
                     stream.Position = 0L;
-                    // The file is written under the resource's own FileName, relative to the
+                    // The file is written under the resource's normalized FileName, relative to the
                     // current directory, so that the shell can open it with the associated player.
-                    string fileName = OutputAVResourceToFile(stream, FCurrentResourceData.FileName);
+                    string fileName = OutputAVResourceToFile(stream, NormalizeFileName(FCurrentResourceData.FileName));
 
                     // The file is opened through the shell's file association, so playback depends
                     // on the program registered for that extension.
@@ -423,14 +408,10 @@ namespace melnolin.Wpf.Apps
         {
             if (FCurrentResourceData != null && !FCurrentResourceData.IsAudio) {
                 // Media player を呼び出し
-                string theName = FCurrentResourceData.FileName;
-                if (FCurrentResourceData.ResourceName != string.Empty) {
-                    theName = FCurrentResourceData.ResourceName + "." + FCurrentResourceData.FileName;
-                }
-                Stream stream = FModuleAssembly.GetManifestResourceStream(theName);
+                Stream stream = GetResourceStream(FCurrentResourceData);
                 if (stream != null) {
                     stream.Position = 0L;
-                    string fileName = OutputAVResourceToFile(stream, FCurrentResourceData.FileName);
+                    string fileName = OutputAVResourceToFile(stream, NormalizeFileName(FCurrentResourceData.FileName));
 
                     ProcessStartInfo info = new ProcessStartInfo(fileName);
                     System.Diagnostics.Process.Start(info);
@@ -499,6 +480,24 @@ namespace melnolin.Wpf.Apps
                 s = s.Replace('\\', '.');
             }
             return s;
+        }
+
+        /// <summary>ResourceData のストリームを取得（*.g.resources の項目はその中から読み出す）</summary>
+        private Stream GetResourceStream(ResourceData resData)
+        {
+            if (resData.ResourceName == string.Empty) {
+                return FModuleAssembly.GetManifestResourceStream(resData.FileName);
+            }
+            Stream stream = FModuleAssembly.GetManifestResourceStream(resData.ResourceName);
+            if (stream == null) return null;
+
+            using (ResourceReader reader = new ResourceReader(stream)) {
+                string type;
+                byte[] data;
+                reader.GetResourceData(resData.FileName, out type, out data);
+                // SetupImageDataListWithReader と同じく、先頭 4 バイトを飛ばす
+                return new MemoryStream(data, 4, data.Length - 4);
+            }
         }
 
         /// <summary>リソース名でデータを収集し、FImageList に格納</summary>
@@ -607,8 +606,7 @@ namespace melnolin.Wpf.Apps
                                 isAudio = true;
                             }
                             // Child entries carry their container's name. The save and play
-                            // commands join it as "container.key" before calling
-                            // GetManifestResourceStream.
+                            // commands read them from that container with GetResourceStream.
                             ResourceData rData = new ResourceData(resName, (string)resEnum.Key, isAudio);
                             TreeViewItem childTvi = new TreeViewItem();
                             childTvi.Header = resEnum.Key;
