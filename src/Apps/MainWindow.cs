@@ -492,12 +492,20 @@ namespace melnolin.Wpf.Apps
             if (stream == null) return null;
 
             using (ResourceReader reader = new ResourceReader(stream)) {
-                string type;
-                byte[] data;
-                reader.GetResourceData(resData.FileName, out type, out data);
-                // SetupImageDataListWithReader と同じく、先頭 4 バイトを飛ばす
-                return new MemoryStream(data, 4, data.Length - 4);
+                return GetEntryStream(reader, resData.FileName);
             }
+        }
+
+        /// <summary>ResourceReader の項目のデータをストリームで取得</summary>
+        private MemoryStream GetEntryStream(ResourceReader reader, string resName)
+        {
+            string type;
+            byte[] data;
+            reader.GetResourceData(resName, out type, out data);
+            // GetResourceData returns the raw entry, and the file bytes start 4 bytes in, so
+            // those 4 bytes are skipped. For example, 1004 bytes of data give a 1000-byte
+            // stream starting at offset 4.
+            return new MemoryStream(data, 4, data.Length - 4);
         }
 
         /// <summary>リソース名でデータを収集し、FImageList に格納</summary>
@@ -527,16 +535,9 @@ namespace melnolin.Wpf.Apps
         {
             string s = resName.ToLower();
             if (IsImageFile(s)) {
-                string type;
-                byte[] data;
-                reader.GetResourceData(resName, out type, out data);
-
                 BitmapImage bmpImage = new BitmapImage();
                 bmpImage.BeginInit();
-                // GetResourceData returns the raw entry, and the image bytes start 4 bytes in, so
-                // those 4 bytes are skipped. For example, 1004 bytes of data give a 1000-byte
-                // image stream starting at offset 4.
-                bmpImage.StreamSource = new MemoryStream(data, 4, data.Length - 4);
+                bmpImage.StreamSource = GetEntryStream(reader, resName);
                 bmpImage.EndInit();
 
                 ImageData imageData = new ImageData(bmpImage, resName, resourceName);
