@@ -47,13 +47,19 @@ namespace melnolin.Wpf.Utility
         /// <summary>値を書き込み、ファイルに保存する</summary>
         public void WriteValue(string section, string key, object value)
         {
+            SetValue(section, key, value);
+            FDocument.Save(FFileName);
+        }
+
+        /// <summary>値を設定する（保存はしない）</summary>
+        private void SetValue(string section, string key, object value)
+        {
             XElement sec = FDocument.Root.Element(section);
             if (sec == null) {
                 sec = new XElement(section);
                 FDocument.Root.Add(sec);
             }
             sec.SetElementValue(key, Convert.ToString(value, CultureInfo.InvariantCulture));
-            FDocument.Save(FFileName);
         }
 
         /// <summary>記録されたウィンドウの位置、サイズを設定（記録が無い場合は指定の値）</summary>
@@ -69,10 +75,11 @@ namespace melnolin.Wpf.Utility
         /// <summary>ウィンドウの位置、サイズを記録</summary>
         public void WriteFormPositionAndSize(Window window, string section, string key)
         {
-            WriteValue(section, key + "Left", window.Left);
-            WriteValue(section, key + "Top", window.Top);
-            WriteValue(section, key + "Width", window.Width);
-            WriteValue(section, key + "Height", window.Height);
+            SetValue(section, key + "Left", window.Left);
+            SetValue(section, key + "Top", window.Top);
+            SetValue(section, key + "Width", window.Width);
+            SetValue(section, key + "Height", window.Height);
+            FDocument.Save(FFileName);
         }
     }
 }
