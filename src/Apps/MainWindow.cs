@@ -9,6 +9,7 @@ using System.IO;
 using System.Reflection;
 using System.Resources;
 using System.Collections;
+using System.Collections.Generic;
 
 using Microsoft.Win32;
 
@@ -45,6 +46,7 @@ namespace melnolin.Wpf.Apps
             ".mpv2", ".mts", ".ts", ".tts", ".wm", ".wmx", ".wtv", ".wvx"};
         private ResourceData FCurrentResourceData;
         private ImageData FCurrentImageData;
+        private List<string> FPlayFiles = new List<string>();
         #endregion
 
         #region コマンド
@@ -97,6 +99,14 @@ namespace melnolin.Wpf.Apps
             XmlIni ini = new XmlIni(INI_FILE);
             // The position is written on every close, including Alt+F4 and FileQuit.
             ini.WriteFormPositionAndSize(this, GENERAL_SEC, FORM_POS_KEY);
+
+            // 再生用に書き出したファイルを削除（再生中で削除できないファイルは残す）
+            foreach (string fileName in FPlayFiles) {
+                try {
+                    File.Delete(fileName);
+                } catch (IOException) {
+                }
+            }
         }
 
         private void openCommand_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -385,11 +395,8 @@ namespace melnolin.Wpf.Apps
                     ProcessStartInfo info = new ProcessStartInfo(fileName);
                     System.Diagnostics.Process.Start(info);
 
-                    // ファイル占有解除を待機し、ファイルを削除する
-                    System.Threading.Thread.Sleep(500);
-                    if (File.Exists(fileName)) {
-                        File.Delete(fileName);
-                    }
+                    // 再生中のファイルは削除できないため、ウィンドウを閉じるときに削除する
+                    FPlayFiles.Add(Path.GetFullPath(fileName));
                     stream.Close();
                 }
             }
@@ -416,11 +423,8 @@ namespace melnolin.Wpf.Apps
                     ProcessStartInfo info = new ProcessStartInfo(fileName);
                     System.Diagnostics.Process.Start(info);
 
-                    // ファイル占有解除を待機し、ファイルを削除する
-                    System.Threading.Thread.Sleep(500);
-                    if (File.Exists(fileName)) {
-                        File.Delete(fileName);
-                    }
+                    // 再生中のファイルは削除できないため、ウィンドウを閉じるときに削除する
+                    FPlayFiles.Add(Path.GetFullPath(fileName));
                     stream.Close();
                 }
             }
