@@ -391,12 +391,15 @@ namespace melnolin.Wpf.Apps
                     string fileName = OutputAVResourceToFile(stream, NormalizeFileName(FCurrentResourceData.FileName));
 
                     // The file is opened through the shell's file association, so playback depends
-                    // on the program registered for that extension.
-                    ProcessStartInfo info = new ProcessStartInfo(fileName);
-                    System.Diagnostics.Process.Start(info);
+                    // on the program registered for that extension. A file that could not be
+                    // written is not opened.
+                    if (File.Exists(fileName)) {
+                        ProcessStartInfo info = new ProcessStartInfo(fileName);
+                        System.Diagnostics.Process.Start(info);
 
-                    // 再生中のファイルは削除できないため、ウィンドウを閉じるときに削除する
-                    FPlayFiles.Add(Path.GetFullPath(fileName));
+                        // 再生中のファイルは削除できないため、ウィンドウを閉じるときに削除する
+                        FPlayFiles.Add(Path.GetFullPath(fileName));
+                    }
                     stream.Close();
                 }
             }
@@ -420,11 +423,13 @@ namespace melnolin.Wpf.Apps
                     stream.Position = 0L;
                     string fileName = OutputAVResourceToFile(stream, NormalizeFileName(FCurrentResourceData.FileName));
 
-                    ProcessStartInfo info = new ProcessStartInfo(fileName);
-                    System.Diagnostics.Process.Start(info);
+                    if (File.Exists(fileName)) {
+                        ProcessStartInfo info = new ProcessStartInfo(fileName);
+                        System.Diagnostics.Process.Start(info);
 
-                    // 再生中のファイルは削除できないため、ウィンドウを閉じるときに削除する
-                    FPlayFiles.Add(Path.GetFullPath(fileName));
+                        // 再生中のファイルは削除できないため、ウィンドウを閉じるときに削除する
+                        FPlayFiles.Add(Path.GetFullPath(fileName));
+                    }
                     stream.Close();
                 }
             }
@@ -681,8 +686,8 @@ namespace melnolin.Wpf.Apps
                 // 書き込み
                 fs.Write(buff, 0, buff.Length);
             } catch (Exception ex) {
-                // Write errors are shown and swallowed, so the callers continue as if the file
-                // exists.
+                // Write errors are shown and swallowed. The play commands open the file only if
+                // it exists.
                 System.Windows.MessageBox.Show(ex.Message);
             } finally {
                 // ファイルを閉じる
