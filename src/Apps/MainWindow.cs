@@ -536,6 +536,8 @@ namespace melnolin.Wpf.Apps
 
                 ImageData imageData = new ImageData(bmpImage, resName, string.Empty);
                 FImageList.Add(imageData);
+            } else {
+                stream.Close();
             }
         }
 
@@ -627,6 +629,8 @@ namespace melnolin.Wpf.Apps
                             // keys that look like images are added to the icon list.
                             SetupImageDataListWithReader(resName, (string)resEnum.Key, reader);
                         }
+                        // リーダーと元のストリームを閉じる（アイコンの画像は複写したデータを使う）
+                        reader.Close();
                     }
                 }
                 else {
