@@ -318,7 +318,7 @@ namespace melnolin.Wpf.Apps
                     TreeViewItem tvItem = treeView.Items[i] as TreeViewItem;
                     if (tvItem != null) {
                         ResourceData rData = (ResourceData)tvItem.Tag;
-                        // The same substring tests as the tree selection decide which resources
+                        // The same extension tests as the tree selection decide which resources
                         // are written, so images and other resources are skipped.
                         if (IsAudioFile(rData.FileName) || IsVideoFile(rData.FileName)) {
                             string theName = rData.FileName;
@@ -709,11 +709,11 @@ namespace melnolin.Wpf.Apps
         private bool IsImageFile(string s)
         {
             bool result = false;
-            // The extension is matched anywhere in the lowercased name, not only at the end. For
-            // example, "a.mp4v" matches ".mp4", and "x.ts.png" counts as both video and image.
+            // The extension is matched at the end of the lowercased name. For example,
+            // "a.mp4v" is video and "x.ts.png" is an image only.
             s = s.ToLower();
             for (int i = 0; i < FImageFiles.Length; i++) {
-                if (s.Contains(FImageFiles[i])) {
+                if (s.EndsWith(FImageFiles[i])) {
                     result = true;
                     break;
                 }
@@ -727,7 +727,7 @@ namespace melnolin.Wpf.Apps
             bool result = false;
             s = s.ToLower();
             for (int i = 0; i < FAudioFiles.Length; i++) {
-                if (s.Contains(FAudioFiles[i])) {
+                if (s.EndsWith(FAudioFiles[i])) {
                     result = true;
                     break;
                 }
@@ -741,7 +741,7 @@ namespace melnolin.Wpf.Apps
             bool result = false;
             s = s.ToLower();
             for (int i = 0; i < FVideoFiles.Length; i++) {
-                if (s.Contains(FVideoFiles[i])) {
+                if (s.EndsWith(FVideoFiles[i])) {
                     result = true;
                     break;
                 }
