@@ -321,11 +321,7 @@ namespace melnolin.Wpf.Apps
                         // The same extension tests as the tree selection decide which resources
                         // are written, so images and other resources are skipped.
                         if (IsAudioFile(rData.FileName) || IsVideoFile(rData.FileName)) {
-                            string theName = rData.FileName;
-                            if (rData.ResourceName != string.Empty) {
-                                theName = rData.ResourceName + "." + rData.FileName;
-                            }
-                            Stream stream = FModuleAssembly.GetManifestResourceStream(theName);
+                            Stream stream = GetResourceStream(rData);
                             if (stream != null) {
                                 string fileName = rData.FileName;
                                 fileName = NormalizeFileName(fileName);
